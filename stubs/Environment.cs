@@ -27,7 +27,7 @@ namespace SetEnvironmentVariable
         }
 
         /// <summary>
-        /// Program asks only for the Machine target. Registry.SetValue creates the key when it is absent.
+        /// Program asks only for the Machine target.
         /// </summary>
         public static string GetEnvironmentVariable(string strEnvVariable, EnvironmentVariableTarget target)
         {
@@ -36,6 +36,7 @@ namespace SetEnvironmentVariable
 
         public static void SetEnvironmentVariable(string strEnvVariable, string strEnvTarget, EnvironmentVariableTarget target)
         {
+            // Creates the key when it is absent.
             Registry.SetValue(strMachineEnvironmentKey, strEnvVariable, strEnvTarget);
         }
     }
