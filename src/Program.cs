@@ -73,6 +73,9 @@ namespace SetEnvironmentVariable
                 strEnvTarget = keySetupValueOnly.GetValue("JavaLocation").ToString();
                 SetEnvironmentVariable("JRE_HOME", strEnvTarget);
             }
+
+            keySetupValueOnly?.Close();
+            keySetup.Close();
         }
         static void SetEnvironmentVariable_aspencommon86(string strEnvTarget)
         {
@@ -149,7 +152,7 @@ namespace SetEnvironmentVariable
             {
                 Environment.SetEnvironmentVariable(strEnvVariable, strEnvTarget, EnvironmentVariableTarget.Machine);
             }
-            else if(!strEnvOld.ToLower().Contains(strEnvTarget.Remove(strEnvTarget.Length - 1).ToLower()))
+            else if(!strEnvOld.Split(';').Any(strEntry => strEntry.TrimEnd('\\').ToLower() == strEnvTarget.TrimEnd('\\').ToLower()))
             {
                 Environment.SetEnvironmentVariable(strEnvVariable, strEnvOld + ";" + strEnvTarget, EnvironmentVariableTarget.Machine);
             }
